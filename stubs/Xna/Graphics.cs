@@ -81,16 +81,12 @@ namespace Microsoft.Xna.Framework.Graphics
         public static readonly VertexElement[] VertexElements = new VertexElement[2];
     }
 
+    /// <summary>Holds no data: nothing on this renderer reads a vertex buffer.</summary>
     public class VertexBuffer
     {
-        internal Array m_data;
-
         public VertexBuffer(GraphicsDevice device, Type vertexType, int elementCount, BufferUsage usage) { }
 
-        public void SetData<T>(T[] data)
-        {
-            m_data = (T[])data.Clone();
-        }
+        public void SetData<T>(T[] data) { }
     }
 
     public class Texture2D
