@@ -125,8 +125,14 @@ namespace BoxEdit3D
             // be serialized.
             XmlSerializer writer = new XmlSerializer(typeof(ArrayList), TypeArray);
             TextWriter file = new StreamWriter(filename);
-            writer.Serialize(file, m_xmlBoxes);
-            file.Close();
+            try
+            {
+                writer.Serialize(file, m_xmlBoxes);
+            }
+            finally
+            {
+                file.Close();
+            }
         }
 
 
@@ -144,30 +150,45 @@ namespace BoxEdit3D
             settings.IgnoreComments = true;
 
             XmlReader reader = XmlReader.Create(filename, settings);
-            // A file whose root does not match the serializer leaves the current scene untouched
-            // and returns false.
-            if (!serializer.CanDeserialize(reader))
+            try
             {
+                // A file whose root does not match the serializer leaves the current scene
+                // untouched and returns false.
+                if (!serializer.CanDeserialize(reader))
+                {
+                    reader.Close();
+                    return false;
+                }
+                else
+                {
+                    m_xmlBoxes = (ArrayList)serializer.Deserialize(reader);
+                    reader.Close();
+
+                    // On success the box list is replaced outright, and the selection is cleared
+                    // because the old indices mean nothing now.
+                    m_boxes = new ArrayList(m_xmlBoxes.Count);
+
+                    foreach (XMLBox xmlBox in m_xmlBoxes)
+                    {
+                        Box box = new Box(graphics, xmlBox);
+                        m_boxes.Add(box);
+                    }
+
+                    m_selectedBox = -1;
+                    return true;
+                }
+            }
+            catch (XmlException)
+            {
+                // So does a file that is not XML, on which the reader fails before the root.
                 reader.Close();
                 return false;
             }
-            else
+            catch (InvalidOperationException)
             {
-                m_xmlBoxes = (ArrayList)serializer.Deserialize(reader);
+                // So does a file whose root matches but whose body breaks off or is malformed.
                 reader.Close();
-
-                // On success the box list is replaced outright, and the selection is cleared
-                // because the old indices mean nothing now.
-                m_boxes = new ArrayList(m_xmlBoxes.Count);
-
-                foreach (XMLBox xmlBox in m_xmlBoxes)
-                {
-                    Box box = new Box(graphics, xmlBox);
-                    m_boxes.Add(box);
-                }
-
-                m_selectedBox = -1;
-                return true;
+                return false;
             }
 
         }

@@ -75,7 +75,7 @@ namespace BoxEdit3D.Tests
             Scene scene = new Scene();
             scene.addBox(new Box(m_graphics));
             string file = Path.GetTempFileName();
-            foreach (string text in new[] { "<scene><box/></scene>", "not xml at all" })
+            foreach (string text in new[] { "<scene><box/></scene>", "not xml at all", "<3D scene/>", "<ArrayOfAnyType><anyType>" })
             {
                 File.WriteAllText(file, text);
                 Assert.False(scene.loadSceneFromXML(m_graphics, file));
