@@ -292,7 +292,7 @@ namespace BoxEdit3D
 
                 // The back faces are drawn first and the front faces second, so the translucent
                 // front of the shell blends over its inside.
-                m_graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+                m_graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullClockwiseFace;
 
                 foreach (ModelMesh mesh in m_selectedCube.Meshes)
                 {
@@ -302,7 +302,7 @@ namespace BoxEdit3D
                     mesh.Draw();
                 }
 
-                m_graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullClockwiseFace;
+                m_graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
 
                 foreach (ModelMesh mesh in m_selectedCube.Meshes)
                 {
