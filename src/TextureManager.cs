@@ -61,7 +61,9 @@ namespace BoxEdit3D
         // clear up all textures
         public void freeResources()
         {
-            // The textures are removed from the dictionary but not disposed here.
+            // The textures are disposed, then removed from the dictionary.
+            foreach (Texture2D texture in m_textures.Values)
+                texture.Dispose();
             m_textures.Clear();
         }        
     }

@@ -89,7 +89,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public void SetData<T>(T[] data) { }
     }
 
-    public class Texture2D
+    public class Texture2D : IDisposable
     {
         private Texture2D() { }
 
@@ -99,6 +99,9 @@ namespace Microsoft.Xna.Framework.Graphics
             using (System.Drawing.Image.FromFile(filename)) { }
             return new Texture2D();
         }
+
+        /// <summary>The image is not kept after FromFile, so there is nothing to release.</summary>
+        public void Dispose() { }
     }
 
     public class EffectParameter
