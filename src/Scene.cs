@@ -208,7 +208,7 @@ namespace BoxEdit3D
 
         public void render(Matrix viewProjectionMatrix)
         {
-            // DOC: Simple render algorithm that renders every box on its own
+            // Simple render algorithm that renders every box on its own
             foreach (Box box in m_boxes)
             {
                 box.render(viewProjectionMatrix);
