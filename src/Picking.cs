@@ -164,10 +164,10 @@ namespace BoxEdit3D
             if (NormalDotDirection == 0.0f)
                 return false;           // ray is parallel to plane
 
-            float other = Vector3.Dot(p.Normal, r.Position);
+            float NormalDotPosition = Vector3.Dot(p.Normal, r.Position);
             // The result is the ray parameter t where dot(n, o + t*d) + D = 0. It can be negative,
             // and callers must reject that case themselves.
-            fDist = -((other + p.D) / NormalDotDirection);
+            fDist = -((NormalDotPosition + p.D) / NormalDotDirection);
             return true;
         }
 
