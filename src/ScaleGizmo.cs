@@ -210,9 +210,9 @@ namespace BoxEdit3D
                 // Mouse movement is measured from the drag start, not from the previous frame, so
                 // the scale is recomputed from m_oldScale each time instead of adding up small
                 // steps.
-                Vector2 mousePosition = new Vector2(mState.X, mState.Y) - m_mouseStartPosition;
+                Vector2 mouseOffset = new Vector2(mState.X, mState.Y) - m_mouseStartPosition;
                 // move origin
-                mousePosition.Y = -mousePosition.Y;
+                mouseOffset.Y = -mouseOffset.Y;
 
 
                 // initialize new scale
@@ -249,7 +249,7 @@ namespace BoxEdit3D
                             screenSpaceAxis.Normalize();
 
                             // calculate the projection of the mouse movement along the screen space line
-                            float projectionValue = Vector2.Dot(mousePosition, screenSpaceAxis);
+                            float projectionValue = Vector2.Dot(mouseOffset, screenSpaceAxis);
                             // A 100-pixel drag along the axis changes the scale by 100 * 0.01 =
                             // 1.0.
                             m_newScale.X += projectionValue * m_dragFactor;
@@ -280,7 +280,7 @@ namespace BoxEdit3D
                             screenSpaceAxis.Normalize();
 
                             // calculate the projection of the mouse movement along the screen space line
-                            float projectionValue = Vector2.Dot(mousePosition, screenSpaceAxis);
+                            float projectionValue = Vector2.Dot(mouseOffset, screenSpaceAxis);
                             m_newScale.Y += projectionValue * m_dragFactor;
                             break;
                         }
@@ -310,7 +310,7 @@ namespace BoxEdit3D
                             screenSpaceAxis.Normalize();
 
                             // calculate the projection of the mouse movement along the screen space line
-                            float projectionValue = Vector2.Dot(mousePosition, screenSpaceAxis);
+                            float projectionValue = Vector2.Dot(mouseOffset, screenSpaceAxis);
                             m_newScale.Z += projectionValue * m_dragFactor;
                             break;
                         }

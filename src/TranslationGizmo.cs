@@ -195,10 +195,10 @@ namespace BoxEdit3D
                 MouseState currentMouseState = Mouse.GetState();
                 // The offset is measured from the drag start, not the previous frame, so rounding
                 // does not build up.
-                Vector2 currentMousePosition = new Vector2(currentMouseState.X, currentMouseState.Y) - m_mouseStartPosition;
+                Vector2 mouseOffset = new Vector2(currentMouseState.X, currentMouseState.Y) - m_mouseStartPosition;
                 // Screen Y grows downward while clip-space Y grows upward, so it is flipped to
                 // match the projected axis direction.
-                currentMousePosition.Y = -currentMousePosition.Y;
+                mouseOffset.Y = -mouseOffset.Y;
                 m_newTranslation = m_oldTranslation;
 
                 switch (m_dragDirection)
@@ -225,7 +225,7 @@ namespace BoxEdit3D
                         // Only mouse motion along the projected axis counts. For example, a 50
                         // pixel offset at 60 degrees to the axis gives 25, which moves the box
                         // 0.25.
-                        float draggedDistance = Vector2.Dot(currentMousePosition, direction);
+                        float draggedDistance = Vector2.Dot(mouseOffset, direction);
                         m_newTranslation.X += draggedDistance * m_dragFactor;
                         break;
                     case 1:
@@ -241,7 +241,7 @@ namespace BoxEdit3D
                         if (direction.Length() == 0)
                             direction = new Vector2(1, 0);
                         direction.Normalize();
-                        draggedDistance = Vector2.Dot(currentMousePosition, direction);
+                        draggedDistance = Vector2.Dot(mouseOffset, direction);
                         m_newTranslation.Y += draggedDistance * m_dragFactor;
                         break;
                     case 2:
@@ -257,7 +257,7 @@ namespace BoxEdit3D
                         if (direction.Length() == 0)
                             direction = new Vector2(1, 0);
                         direction.Normalize();
-                        draggedDistance = Vector2.Dot(currentMousePosition, direction);
+                        draggedDistance = Vector2.Dot(mouseOffset, direction);
                         m_newTranslation.Z += draggedDistance * m_dragFactor;
                         break;
                     default:
