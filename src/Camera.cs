@@ -198,11 +198,8 @@ namespace BoxEdit3D
                 int distanceX = m_oldMousePositionX - mouseState.X;
                 int distanceY = m_oldMousePositionY - mouseState.Y;
 
-                float rotYaw = distanceX != 0 ? distanceX * m_rotationFactor : 0.0f;
-                float rotPitch = distanceY != 0 ? distanceY * m_rotationFactor : 0.0f;
-
-                m_yaw += rotYaw;
-                m_pitch += rotPitch;
+                m_yaw += distanceX * m_rotationFactor;
+                m_pitch += distanceY * m_rotationFactor;
 
                 // Pitch is clamped to plus or minus pi/2 so the view cannot tip over past straight
                 // up or down.
@@ -236,7 +233,7 @@ namespace BoxEdit3D
             {
                 // The aspect ratio comes from the viewport at rebuild time; a resize only shows up
                 // after updateMatrices is called.
-                float ratio = (float)m_graphics.GraphicsDevice.Viewport.Width / (float)m_graphics.GraphicsDevice.Viewport.Height;
+                float ratio = (float)m_graphics.GraphicsDevice.Viewport.Width / m_graphics.GraphicsDevice.Viewport.Height;
 
                 Matrix rotMat = Matrix.CreateFromYawPitchRoll(m_yaw, m_pitch, m_roll);
 
